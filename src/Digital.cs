@@ -16,11 +16,13 @@ namespace GALDAVO
             Random ra = new Random((int)DateTime.Now.Ticks);
             int[] arrTmp = new int[num];
             int tmp = 0;
+            // The array starts filled with maxValue, which is never drawn, so no value of the
+            // range counts as taken before it is drawn.
+            for (int i = 0; i <= num - 1; i++)
+                arrTmp[i] = maxValue;
             for (int i = 0; i <= num - 1; i++)
             {
                 tmp = ra.Next(minValue, maxValue);
-                // The array starts filled with 0, so 0 counts as taken even before it is drawn and
-                // can never appear when it lies in the range.
                 arrTmp[i] = GetNum(arrTmp, tmp, minValue, maxValue, ra);
             }
             return arrTmp;

@@ -144,13 +144,13 @@ namespace GALDAVO
                 // The existing text is read first so that in append mode it can be written back
                 // ahead of the new text.
                 string CuStreamData = sr.ReadToEnd().ToString();
+                // Rewinds to offset 0 before the writer is made, so it writes the byte-order mark
+                // again; the combined text is never shorter than what was there, so no old bytes
+                // are left behind.
+                file.Seek(0, SeekOrigin.Begin);
                 StreamWriter sw = new StreamWriter(file, System.Text.Encoding.Unicode);
                 if (!Cover)
                 { strFileData = CuStreamData + strFileData; }
-                // Rewrites from offset 0 after the read moved the position to the end; the
-                // combined text is never shorter than what was there, so no old bytes are left
-                // behind.
-                sw.BaseStream.Seek(0, SeekOrigin.Begin);
                 sw.Write(strFileData);
                 sw.Close();
                 sr.Close();
@@ -172,9 +172,8 @@ namespace GALDAVO
             try
             {
                 System.IO.FileStream file = new System.IO.FileStream(HttpContext.Current.Server.MapPath(FilePathName).ToString(), FileMode.Open, FileAccess.Read);
-                // Reads with Encoding.Default although WriteFileData writes UTF-16 (Unicode), so
-                // files written there may not read back as the same text.
-                StreamReader sr = new StreamReader(file, System.Text.Encoding.Default);
+                // Reads UTF-16 (Unicode), as WriteFileData writes.
+                StreamReader sr = new StreamReader(file, System.Text.Encoding.Unicode);
                 string CuStreamData = sr.ReadToEnd().ToString();
                 sr.Close();
                 file.Close();
