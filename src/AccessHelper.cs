@@ -313,7 +313,8 @@ namespace GALDAVO
         #region 行级操作
         private static void UpdateRow(DataRow dr, string TableName, string KeyName)
         {
-            if (dr[KeyName] == DBNull.Value)
+            // A Deleted row is read through its original version, since its current one is gone.
+            if (dr[KeyName, dr.RowState == DataRowState.Deleted ? DataRowVersion.Original : DataRowVersion.Current] == DBNull.Value)
             {
                 throw new Exception(KeyName + "的值不能为空");
             }
@@ -350,7 +351,7 @@ namespace GALDAVO
             // DeleteRow adds just the key.
             p.ParameterName = "@" + KeyName;
             p.DbType = GetDbType(dt.Columns[KeyName].DataType);
-            p.Value = dr[KeyName];
+            p.Value = dr[KeyName, dr.RowState == DataRowState.Deleted ? DataRowVersion.Original : DataRowVersion.Current];
             session.Parameters.Add(p);
             ExecCommand(session);
         }
@@ -367,26 +368,28 @@ namespace GALDAVO
             StringBuilder sbColum = new StringBuilder();
             OleDbCommand session = new OleDbCommand();
             DataTable dt = dr.Table;
+            // OleDb binds by position and the key stands last, in the WHERE clause, so the key's
+            // parameter is added after the others.
+            System.Data.IDataParameter pKey = null;
             for (int col = 0; col < dr.Table.Columns.Count; col++)
             {
-                // Parameters are added in column order, but in the SQL the key comes last in the
-                // WHERE clause; with positional OleDb binding, values bind correctly only if the
-                // key is the last column.
                 System.Data.IDataParameter p = new OleDbParameter();
                 p.ParameterName = "@" + dt.Columns[col].ColumnName;
                 p.DbType = GetDbType(dt.Columns[col].DataType);
                 p.Value = dr[col];
-                session.Parameters.Add(p);
                 if (dt.Columns[col].ColumnName == KeyName)
                 {
                     strWhere = string.Format(strWhere, KeyName);
+                    pKey = p;
                 }
                 else
                 {
+                    session.Parameters.Add(p);
                     sbColum.Append(string.Format(strEditColum, dt.Columns[col].ColumnName));
                     sbColum.Append(",");
                 }
             }
+            session.Parameters.Add(pKey);
             string strcolum = sbColum.ToString();
             // A table whose only column is the key leaves this empty and Substring throws.
             strcolum = strcolum.Substring(0, strcolum.Length - 1);

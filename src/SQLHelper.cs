@@ -453,9 +453,8 @@ namespace GALDAVO
         #region 行级操作
         private static void UpdateRow(DataRow dr, string TableName, string KeyName)
         {
-            // Reading a column of a Deleted row throws before this check can compare it, so the
-            // Deleted branch below is reached only through other state paths.
-            if (dr[KeyName] == DBNull.Value)
+            // A Deleted row is read through its original version, since its current one is gone.
+            if (dr[KeyName, dr.RowState == DataRowState.Deleted ? DataRowVersion.Original : DataRowVersion.Current] == DBNull.Value)
             {
                 throw new Exception(KeyName + "的值不能为空");
             }
@@ -492,7 +491,7 @@ namespace GALDAVO
             System.Data.IDataParameter p = new SqlParameter();
             p.ParameterName = "@" + KeyName;
             p.DbType = GetDbType(dt.Columns[KeyName].DataType);
-            p.Value = dr[KeyName];
+            p.Value = dr[KeyName, dr.RowState == DataRowState.Deleted ? DataRowVersion.Original : DataRowVersion.Current];
             session.Parameters.Add(p);
             ExecCommand(session);
         }
