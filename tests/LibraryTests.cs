@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace GALDAVO.Tests
@@ -9,7 +10,9 @@ namespace GALDAVO.Tests
         [Fact]
         public void Digital_GetRandomNum_DrawsDistinctValuesOfTheRangeIncludingZero()
         {
-            Assert.Equal(Enumerable.Range(0, 10), Digital.GetRandomNum(10, 0, 10).OrderBy(n => n));
+            Task<int[]> digits = Task.Run(() => Digital.GetRandomNum(10, 0, 10));
+            Assert.True(digits.Wait(10000), "GetRandomNum(10, 0, 10) did not return");
+            Assert.Equal(Enumerable.Range(0, 10), digits.Result.OrderBy(n => n));
             Assert.Equal(new[] { 5, 6, 7 }, Digital.GetRandomNum(3, 5, 8).OrderBy(n => n));
         }
 
