@@ -15,9 +15,10 @@ namespace GALDAVO
     public class AccessHelper
     {
         /// <summary>
-        /// One OleDb connection shared for the whole process, opened on first use and reopened if
-        /// closed or broken.
+        /// One OleDb connection for each thread, so that concurrent requests never share one; it is
+        /// opened on first use and reopened if closed or broken.
         /// </summary>
+        [ThreadStatic]
         private static OleDbConnection connection;
         public AccessHelper()
         { 
@@ -90,7 +91,7 @@ namespace GALDAVO
             OleDbCommand command = new OleDbCommand(sql, Connection);
             try
             {
-                // CloseConnection closes the shared connection when the caller closes this reader.
+                // CloseConnection closes this thread's connection when the caller closes this reader.
                 OleDbDataReader reader = command.ExecuteReader(CommandBehavior.CloseConnection);
                 return reader;
             }
@@ -115,7 +116,7 @@ namespace GALDAVO
             try
             {
                 command.Parameters.AddRange(values);
-                // The shared connection stays open after this reader closes, and it must be closed
+                // This thread's connection stays open after this reader closes, and it must be closed
                 // before other commands use the connection.
                 OleDbDataReader reader = command.ExecuteReader();
                 return reader;
@@ -138,7 +139,7 @@ namespace GALDAVO
         /// <param name="sqlcom">SQLCommand对象</param>
         /// <returns></returns>
         public static int ExecCommand(OleDbCommand olecom) {
-            // The shared connection is always assigned, replacing any connection the caller set.
+            // This thread's connection is always assigned, replacing any connection the caller set.
             olecom.Connection = Connection;
             try
             {
@@ -243,8 +244,8 @@ namespace GALDAVO
             if (type.Equals(typeof(Int32)) || type.IsEnum)
                 dbType = DbType.Int32;
             else if (type.Equals(typeof(Int64)))
-                dbType = DbType.Int32;
-            else if (type.Equals(typeof(double)) || type.Equals(typeof(double)))
+                dbType = DbType.Int64;
+            else if (type.Equals(typeof(double)) || type.Equals(typeof(float)))
                 dbType = DbType.Decimal;
             else if (type.Equals(typeof(DateTime)))
                 dbType = DbType.DateTime;

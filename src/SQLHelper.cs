@@ -15,9 +15,10 @@ namespace GALDAVO
     public class SQLHelper
     {
         /// <summary>
-        /// One connection shared by every caller in the process; it is opened on first use and
-        /// reopened if closed or broken.
+        /// One connection for each thread, so that concurrent requests never share one; it is
+        /// opened on first use and reopened if closed or broken.
         /// </summary>
+        [ThreadStatic]
         private static SqlConnection connection;
 
         public SQLHelper()
@@ -90,7 +91,7 @@ namespace GALDAVO
             SqlCommand command = new SqlCommand(sql, Connection);
             try
             {
-                // CloseConnection closes the shared connection when the caller closes this reader,
+                // CloseConnection closes this thread's connection when the caller closes this reader,
                 // and the next Connection access reopens it.
                 SqlDataReader reader = command.ExecuteReader(CommandBehavior.CloseConnection);
                 return reader;
@@ -115,7 +116,7 @@ namespace GALDAVO
             try
             {
                 command.Parameters.AddRange(values);
-                // Without CloseConnection the shared connection stays open after the reader is
+                // Without CloseConnection this thread's connection stays open after the reader is
                 // closed; the caller must close the reader before other commands use the
                 // connection.
                 SqlDataReader reader = command.ExecuteReader();
@@ -139,7 +140,7 @@ namespace GALDAVO
         /// <returns></returns>
         public static int ExecCommand(SqlCommand sqlcom)
         {
-            // Commands built elsewhere are always bound to the shared connection here, overwriting
+            // Commands built elsewhere are always bound to this thread's connection here, overwriting
             // any connection already set.
             sqlcom.Connection = Connection;
             try
@@ -273,7 +274,7 @@ namespace GALDAVO
             }
             try
             {
-                // The shared connection closes when this reader is closed.
+                // This thread's connection closes when this reader is closed.
                 return sqlCmd.ExecuteReader(CommandBehavior.CloseConnection);
             }
             catch (Exception ex)
@@ -369,8 +370,8 @@ namespace GALDAVO
 
 
         /// <summary>
-        /// Maps a .NET column type to a DbType; types not listed fall back to String. Int64 maps to
-        /// Int32 and double to Decimal here.
+        /// Maps a .NET column type to a DbType; types not listed fall back to String. Double and
+        /// float map to Decimal here.
         /// </summary>
         private static DbType GetDbType(System.Type type)
         {
@@ -378,8 +379,8 @@ namespace GALDAVO
             if (type.Equals(typeof(Int32)) || type.IsEnum)
                 dbType = DbType.Int32;
             else if (type.Equals(typeof(Int64)))
-                dbType = DbType.Int32;
-            else if (type.Equals(typeof(double)) || type.Equals(typeof(double)))
+                dbType = DbType.Int64;
+            else if (type.Equals(typeof(double)) || type.Equals(typeof(float)))
                 dbType = DbType.Decimal;
             else if (type.Equals(typeof(DateTime)))
                 dbType = DbType.DateTime;

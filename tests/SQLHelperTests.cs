@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
+using System.Threading;
 using Xunit;
 
 namespace GALDAVO.Tests
@@ -25,7 +26,7 @@ namespace GALDAVO.Tests
         }
 
         [Fact]
-        public void Connection_IsSharedAndReopensAfterAReaderClosedIt()
+        public void Connection_IsPerThreadAndReopensAfterAReaderClosedIt()
         {
             SqlConnection first = SQLHelper.Connection;
             using (SqlDataReader reader = SQLHelper.GetDataReader("select 1"))
@@ -33,6 +34,15 @@ namespace GALDAVO.Tests
             Assert.Equal(ConnectionState.Closed, first.State);
             Assert.Same(first, SQLHelper.Connection);
             Assert.Equal(ConnectionState.Open, first.State);
+
+            object other = null;
+            using (SqlDataReader open = SQLHelper.GetDataReader("select @a", new SqlParameter("@a", 1)))
+            {
+                Thread request = new Thread(() => { try { other = SQLHelper.ExecuteScalar("select 2"); } catch (Exception e) { other = e; } });
+                request.Start();
+                request.Join();
+            }
+            Assert.Equal(2L, other);
         }
 
         [Fact]
