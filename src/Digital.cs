@@ -131,6 +131,7 @@ namespace GALDAVO
                                 if (j >= 11)
                                 {
                                     ch1 = "";
+                                    ch2 = str2.Substring(i, 1);
                                     nzero = nzero + 1;
                                 }
                                 else

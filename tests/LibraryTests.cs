@@ -23,6 +23,7 @@ namespace GALDAVO.Tests
             Assert.Equal("壹仟零伍元伍角整", Digital.ConvertToChineseMoney(-1005.5m));
             Assert.Equal("壹拾贰元叁角肆分", Digital.ConvertToChineseMoney(12.345m));
             Assert.Equal("壹亿元整", Digital.ConvertToChineseMoney(100000000m));
+            Assert.Equal("壹亿零壹拾万元整", Digital.ConvertToChineseMoney(100100000m));
             Assert.Equal("位数过大，无法转换！", Digital.ConvertToChineseMoney(10000000000000m));
         }
 
