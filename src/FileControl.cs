@@ -91,9 +91,9 @@ namespace GALDAVO
              
 
                 //创建文件存放目录
-                CreateFolder(FilePathName.Replace("/" + f1[f1.Length - 1].ToString(), ""));
-                // The folder is taken as everything before the last "/", e.g. "~/a/b/c.txt" gives
-                // "~/a/b"; a path with no "/" passes the whole name to CreateFolder.
+                CreateFolder(FilePathName.Substring(0, FilePathName.Length - f1[f1.Length - 1].Length));
+                // The folder is taken as everything up to the last "/", e.g. "~/a/b/c.txt" gives
+                // "~/a/b/"; a path with no "/" gives "", so no folder is made.
                 System.IO.FileInfo file1 = new System.IO.FileInfo(HttpContext.Current.Server.MapPath(FilePathName).ToString());
                 if (!file1.Exists)
                 { 
@@ -137,7 +137,7 @@ namespace GALDAVO
 
                 string strFileData = WriteWord;
                 // Opens the file as it stands; without Cover the file must already exist, and any
-                // failure in this method is swallowed.
+                // failure in this method is thrown to the caller.
                 System.IO.FileStream file = new System.IO.FileStream(HttpContext.Current.Server.MapPath(FilePathName).ToString(), FileMode.Open, FileAccess.ReadWrite);
 
                 StreamReader sr = new StreamReader(file, System.Text.Encoding.Unicode);
@@ -159,6 +159,7 @@ namespace GALDAVO
             }
             catch
             {
+                throw;
             }
         }
 

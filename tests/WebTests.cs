@@ -86,6 +86,8 @@ namespace GALDAVO.Tests
             Assert.Equal("kept", File.ReadAllText(file));
             Site.Run(() => { FileControl.CreateFile("~/cr/a/b.txt", true); return ""; });
             Assert.Equal(0, new FileInfo(file).Length);
+            Site.Run(() => { FileControl.CreateFile("~/cr/cr", false); FileControl.CreateFile("top.txt", false); return ""; });
+            Assert.True(File.Exists(Path.Combine(Site.Dir, "cr/cr")) && File.Exists(Path.Combine(Site.Dir, "top.txt")));
         }
 
         [Fact]
@@ -108,6 +110,7 @@ namespace GALDAVO.Tests
                 return "";
             });
             Assert.Equal("hello world", File.ReadAllText(Path.Combine(Site.Dir, "wr/a.txt")));
+            Assert.Throws<FileNotFoundException>(() => Site.Run(() => { FileControl.WriteFileData("~/wr/missing.txt", "lost", false); return ""; }));
         }
 
         [Fact]
