@@ -38,16 +38,20 @@ namespace GALDAVO
 
                 // Any exception from here on, including a bad address or a refused login, is
                 // logged and reported as false rather than thrown.
-                SmtpClient smtpClient = new SmtpClient(server);
-                smtpClient.UseDefaultCredentials = false;
-                smtpClient.Credentials = new NetworkCredential(user, pwd); 
-                smtpClient.DeliveryMethod = SmtpDeliveryMethod.Network;
-                // The user field doubles as the From address, so it must be a valid mail address
-                // as well as the login name.
-                MailMessage mailMessage = new MailMessage(user, receiver, title,content);
-                mailMessage.BodyEncoding = Encoding.UTF8;
-                mailMessage.IsBodyHtml = true;
-                smtpClient.Send(mailMessage);
+                using (SmtpClient smtpClient = new SmtpClient(server))
+                {
+                    smtpClient.UseDefaultCredentials = false;
+                    smtpClient.Credentials = new NetworkCredential(user, pwd); 
+                    smtpClient.DeliveryMethod = SmtpDeliveryMethod.Network;
+                    // The user field doubles as the From address, so it must be a valid mail address
+                    // as well as the login name.
+                    using (MailMessage mailMessage = new MailMessage(user, receiver, title,content))
+                    {
+                        mailMessage.BodyEncoding = Encoding.UTF8;
+                        mailMessage.IsBodyHtml = true;
+                        smtpClient.Send(mailMessage);
+                    }
+                }
                 return true;
             }
             catch (Exception e)
