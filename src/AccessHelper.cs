@@ -346,15 +346,15 @@ namespace GALDAVO
             string strSQL = @"Delete {0} where {1} =@{1}";
             DataTable dt = dr.Table;
             strSQL = string.Format(strSQL, TableName, KeyName);
-            OleDbCommand session = new OleDbCommand(strSQL);
+            OleDbCommand command = new OleDbCommand(strSQL);
             System.Data.IDataParameter p = new OleDbParameter();
             // OleDb binds parameters by position, not by name, so only their order matters;
             // DeleteRow adds just the key.
             p.ParameterName = "@" + KeyName;
             p.DbType = GetDbType(dt.Columns[KeyName].DataType);
             p.Value = dr[KeyName, dr.RowState == DataRowState.Deleted ? DataRowVersion.Original : DataRowVersion.Current];
-            session.Parameters.Add(p);
-            ExecCommand(session);
+            command.Parameters.Add(p);
+            ExecCommand(command);
         }
 
         /// <summary>
@@ -367,7 +367,7 @@ namespace GALDAVO
             string strEditColum = @"{0}= @{0}";
             string strWhere = " Where {0}=@{0}";
             StringBuilder sbColum = new StringBuilder();
-            OleDbCommand session = new OleDbCommand();
+            OleDbCommand command = new OleDbCommand();
             DataTable dt = dr.Table;
             // OleDb binds by position and the key stands last, in the WHERE clause, so the key's
             // parameter is added after the others.
@@ -385,20 +385,20 @@ namespace GALDAVO
                 }
                 else
                 {
-                    session.Parameters.Add(p);
+                    command.Parameters.Add(p);
                     sbColum.Append(string.Format(strEditColum, dt.Columns[col].ColumnName));
                     sbColum.Append(",");
                 }
             }
-            session.Parameters.Add(pKey);
+            command.Parameters.Add(pKey);
             string strcolum = sbColum.ToString();
             // A table whose only column is the key leaves this empty and Substring throws.
             strcolum = strcolum.Substring(0, strcolum.Length - 1);
             string SQL = string.Format(strSQL, TableName, strcolum, strWhere);
-            session.CommandText = SQL;
+            command.CommandText = SQL;
             try
             {
-                ExecCommand(session);
+                ExecCommand(command);
             }
             catch (Exception ex)
             {
@@ -413,7 +413,7 @@ namespace GALDAVO
         private static void InsertRow(DataRow dr, string TableName, string KeyName)
         {
             string strSQL = @"Insert into {0}({1}) values({2})";
-            OleDbCommand session = new OleDbCommand();
+            OleDbCommand command = new OleDbCommand();
             DataTable dt = dr.Table;
             StringBuilder sbParamNames = new StringBuilder();
             StringBuilder sbColumNames = new StringBuilder();
@@ -430,7 +430,7 @@ namespace GALDAVO
                     p.ParameterName = "@" + dt.Columns[col].ColumnName;
                     p.DbType = GetDbType(dt.Columns[col].DataType);
                     p.Value = dr[col];
-                    session.Parameters.Add(p);
+                    command.Parameters.Add(p);
                     sbColumNames.Append(dt.Columns[col].ColumnName);
                     sbParamNames.Append("@" + dt.Columns[col].ColumnName);
                     sbColumNames.Append(",");
@@ -442,10 +442,10 @@ namespace GALDAVO
             string strParamNames = sbParamNames.ToString();
             strParamNames = strParamNames.Substring(0, strParamNames.Length - 1);
             string SQL = string.Format(strSQL, TableName, strColumNames, strParamNames);
-            session.CommandText = SQL;
+            command.CommandText = SQL;
             try
             {
-                ExecCommand(session);
+                ExecCommand(command);
             }
             catch (Exception ex)
             {

@@ -488,13 +488,13 @@ namespace GALDAVO
             string strSQL = @"Delete {0} where {1} =@{1}";
             DataTable dt = dr.Table;
             strSQL = string.Format(strSQL, TableName, KeyName);
-            SqlCommand session = new SqlCommand(strSQL);
+            SqlCommand command = new SqlCommand(strSQL);
             System.Data.IDataParameter p = new SqlParameter();
             p.ParameterName = "@" + KeyName;
             p.DbType = GetDbType(dt.Columns[KeyName].DataType);
             p.Value = dr[KeyName, dr.RowState == DataRowState.Deleted ? DataRowVersion.Original : DataRowVersion.Current];
-            session.Parameters.Add(p);
-            ExecCommand(session);
+            command.Parameters.Add(p);
+            ExecCommand(command);
         }
 
         /// <summary>
@@ -507,7 +507,7 @@ namespace GALDAVO
             string strEditColum = @"{0}= @{0}";
             string strWhere = " Where {0}=@{0}";
             StringBuilder sbColum = new StringBuilder();
-            SqlCommand session = new SqlCommand();
+            SqlCommand command = new SqlCommand();
             DataTable dt = dr.Table;
             // Every column gets a parameter, including the key, which is used only in the WHERE
             // clause.
@@ -517,7 +517,7 @@ namespace GALDAVO
                 p.ParameterName = "@" + dt.Columns[col].ColumnName;
                 p.DbType = GetDbType(dt.Columns[col].DataType);
                 p.Value = dr[col];
-                session.Parameters.Add(p);
+                command.Parameters.Add(p);
                 if (dt.Columns[col].ColumnName == KeyName)
                 {
                     strWhere = string.Format(strWhere, KeyName);
@@ -535,10 +535,10 @@ namespace GALDAVO
             // If no column matches KeyName the WHERE clause stays as the unformatted template text
             // and the statement fails.
             string SQL = string.Format(strSQL, TableName, strcolum, strWhere);
-            session.CommandText = SQL;
+            command.CommandText = SQL;
             try
             {
-                ExecCommand(session);
+                ExecCommand(command);
             }
             catch (Exception ex)
             {
@@ -553,7 +553,7 @@ namespace GALDAVO
         private static void InsertRow(DataRow dr, string TableName, string KeyName)
         {
             string strSQL = @"Insert into {0}({1}) values({2})";
-            SqlCommand session = new SqlCommand();
+            SqlCommand command = new SqlCommand();
             DataTable dt = dr.Table;
             StringBuilder sbParamNames = new StringBuilder();
             StringBuilder sbColumNames = new StringBuilder();
@@ -570,7 +570,7 @@ namespace GALDAVO
                     p.ParameterName = "@" + dt.Columns[col].ColumnName;
                     p.DbType = GetDbType(dt.Columns[col].DataType);
                     p.Value = dr[col];
-                    session.Parameters.Add(p);
+                    command.Parameters.Add(p);
                     sbColumNames.Append(dt.Columns[col].ColumnName);
                     sbParamNames.Append("@" + dt.Columns[col].ColumnName);
                     sbColumNames.Append(",");
@@ -584,10 +584,10 @@ namespace GALDAVO
             string strParamNames = sbParamNames.ToString();
             strParamNames = strParamNames.Substring(0, strParamNames.Length - 1);
             string SQL = string.Format(strSQL, TableName, strColumNames, strParamNames);
-            session.CommandText = SQL;
+            command.CommandText = SQL;
             try
             {
-                ExecCommand(session);
+                ExecCommand(command);
             }
             catch (Exception ex)
             {
