@@ -28,7 +28,7 @@ namespace GALDAVO
             {
                 try
                 {
-                    string path = HttpContext.Current.Server.MapPath(FolderPathName).ToString();
+                    string path = HttpContext.Current.Server.MapPath(FolderPathName);
                     // Creating an existing folder is skipped, so calling this twice is harmless.
                     if (!Directory.Exists(path))
                     { Directory.CreateDirectory(path); }
@@ -47,7 +47,7 @@ namespace GALDAVO
             {
                 try
                 {
-                    string path = HttpContext.Current.Server.MapPath(FolderPathName).ToString();
+                    string path = HttpContext.Current.Server.MapPath(FolderPathName);
                     // Deletes recursively with all contents; a missing folder is silently ignored.
                     if (Directory.Exists(path))
                     { Directory.Delete(path, true); }
@@ -64,7 +64,7 @@ namespace GALDAVO
         {
             try
             {
-                System.IO.FileInfo NDeleteFile = new System.IO.FileInfo(HttpContext.Current.Server.MapPath(FilePathName).ToString());
+                System.IO.FileInfo NDeleteFile = new System.IO.FileInfo(HttpContext.Current.Server.MapPath(FilePathName));
                 // FileInfo.Delete does not throw when the file is absent, so deleting twice is
                 // harmless.
                 NDeleteFile.Delete();
@@ -94,7 +94,7 @@ namespace GALDAVO
                 CreateFolder(FilePathName.Substring(0, FilePathName.Length - f1[f1.Length - 1].Length));
                 // The folder is taken as everything up to the last "/", e.g. "~/a/b/c.txt" gives
                 // "~/a/b/"; a path with no "/" gives "", so no folder is made.
-                System.IO.FileInfo file1 = new System.IO.FileInfo(HttpContext.Current.Server.MapPath(FilePathName).ToString());
+                System.IO.FileInfo file1 = new System.IO.FileInfo(HttpContext.Current.Server.MapPath(FilePathName));
                 if (!file1.Exists)
                 { 
                     System.IO.FileStream fs1 = file1.Create();
@@ -138,12 +138,12 @@ namespace GALDAVO
                 string strFileData = WriteWord;
                 // Opens the file as it stands; without Cover the file must already exist, and any
                 // failure in this method is thrown to the caller.
-                System.IO.FileStream file = new System.IO.FileStream(HttpContext.Current.Server.MapPath(FilePathName).ToString(), FileMode.Open, FileAccess.ReadWrite);
+                System.IO.FileStream file = new System.IO.FileStream(HttpContext.Current.Server.MapPath(FilePathName), FileMode.Open, FileAccess.ReadWrite);
 
                 StreamReader sr = new StreamReader(file, System.Text.Encoding.Unicode);
                 // The existing text is read first so that in append mode it can be written back
                 // ahead of the new text.
-                string CuStreamData = sr.ReadToEnd().ToString();
+                string CuStreamData = sr.ReadToEnd();
                 // Rewinds to offset 0 before the writer is made, so it writes the byte-order mark
                 // again; the combined text is never shorter than what was there, so no old bytes
                 // are left behind.
@@ -172,10 +172,10 @@ namespace GALDAVO
         {
             try
             {
-                System.IO.FileStream file = new System.IO.FileStream(HttpContext.Current.Server.MapPath(FilePathName).ToString(), FileMode.Open, FileAccess.Read);
+                System.IO.FileStream file = new System.IO.FileStream(HttpContext.Current.Server.MapPath(FilePathName), FileMode.Open, FileAccess.Read);
                 // Reads UTF-16 (Unicode), as WriteFileData writes.
                 StreamReader sr = new StreamReader(file, System.Text.Encoding.Unicode);
-                string CuStreamData = sr.ReadToEnd().ToString();
+                string CuStreamData = sr.ReadToEnd();
                 sr.Close();
                 file.Close();
                 return CuStreamData;
