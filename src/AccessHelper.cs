@@ -92,8 +92,7 @@ namespace GALDAVO
             try
             {
                 // CloseConnection closes this thread's connection when the caller closes this reader.
-                OleDbDataReader reader = command.ExecuteReader(CommandBehavior.CloseConnection);
-                return reader;
+                return command.ExecuteReader(CommandBehavior.CloseConnection);
             }
             catch (OleDbException e)
             {
@@ -118,8 +117,7 @@ namespace GALDAVO
                 command.Parameters.AddRange(values);
                 // This thread's connection stays open after this reader closes, and it must be closed
                 // before other commands use the connection.
-                OleDbDataReader reader = command.ExecuteReader();
-                return reader;
+                return command.ExecuteReader();
             }
             catch (OleDbException e)
             {
@@ -143,8 +141,7 @@ namespace GALDAVO
             olecom.Connection = Connection;
             try
             {
-                int rows = olecom.ExecuteNonQuery();
-                return rows;
+                return olecom.ExecuteNonQuery();
             }
             catch (Exception ex)
             {
@@ -197,8 +194,7 @@ namespace GALDAVO
             OleDbCommand command = new OleDbCommand(sql, Connection);
             try
             {
-                object obj = command.ExecuteScalar();
-                return obj;
+                return command.ExecuteScalar();
             }
             catch (Exception ex)
             {
@@ -222,8 +218,7 @@ namespace GALDAVO
             try
             {
                 command.Parameters.AddRange(values);
-                object obj = command.ExecuteScalar();
-                return obj;
+                return command.ExecuteScalar();
             }
             catch (Exception ex)
             {

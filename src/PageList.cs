@@ -21,11 +21,10 @@ namespace GALDAVO
                                       string Url, int ShowType)
         {
             string ShowPage = "";
-            int Num = AllNum;
             // Rounds the page count up: 23 records at 10 per page gives 2 whole pages, and the
             // remainder of 3 makes 3 pages. With no records the count stays 0.
-            int PageNums = Num / ShowRows;
-            if (Num % ShowRows != 0)
+            int PageNums = AllNum / ShowRows;
+            if (AllNum % ShowRows != 0)
             {
                 PageNums++;
             }
@@ -95,7 +94,7 @@ namespace GALDAVO
                 ShowPage += "<div align=center>";
                 ShowPage += "<a href='javascript:location.reload()'>刷新页面</a> ";
                 ShowPage += ShowRows + " 条 / 页 ";
-                ShowPage += "共 " + Num + " 条\u3000" + CurrentPage + " / " + PageNums + "页 ";
+                ShowPage += "共 " + AllNum + " 条\u3000" + CurrentPage + " / " + PageNums + "页 ";
                 if (CurrentPage == firstpage)
                 {
                     ShowPage += "首页";
@@ -160,7 +159,7 @@ namespace GALDAVO
                 ShowPage += "<div align=center>";
                 ShowPage += "<a href='javascript:location.reload()'>刷新页面</a> ";
                 ShowPage += ShowRows + " 条 / 页 ";
-                ShowPage += "共 " + Num + " 条\u3000" + CurrentPage + " / " + PageNums + "页 ";
+                ShowPage += "共 " + AllNum + " 条\u3000" + CurrentPage + " / " + PageNums + "页 ";
                 if (CurrentPage == firstpage)
                 {
                     ShowPage += "首页";

@@ -93,8 +93,7 @@ namespace GALDAVO
             {
                 // CloseConnection closes this thread's connection when the caller closes this reader,
                 // and the next Connection access reopens it.
-                SqlDataReader reader = command.ExecuteReader(CommandBehavior.CloseConnection);
-                return reader;
+                return command.ExecuteReader(CommandBehavior.CloseConnection);
             }
             catch (SqlException e)
             {
@@ -119,8 +118,7 @@ namespace GALDAVO
                 // Without CloseConnection this thread's connection stays open after the reader is
                 // closed; the caller must close the reader before other commands use the
                 // connection.
-                SqlDataReader reader = command.ExecuteReader();
-                return reader;
+                return command.ExecuteReader();
             }
             catch (SqlException e)
             {
@@ -145,8 +143,7 @@ namespace GALDAVO
             sqlcom.Connection = Connection;
             try
             {
-                int rows = sqlcom.ExecuteNonQuery();
-                return rows;
+                return sqlcom.ExecuteNonQuery();
             }
             catch (Exception ex)
             {
@@ -193,8 +190,7 @@ namespace GALDAVO
             SqlCommand command = new SqlCommand(sql, Connection);
             try
             {
-                object obj = command.ExecuteScalar();
-                return obj;
+                return command.ExecuteScalar();
             }
             catch (Exception ex)
             {
@@ -218,8 +214,7 @@ namespace GALDAVO
             try
             {
                 command.Parameters.AddRange(values);
-                object obj = command.ExecuteScalar();
-                return obj;
+                return command.ExecuteScalar();
             }
             catch (Exception ex)
             {
