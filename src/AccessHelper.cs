@@ -66,7 +66,7 @@ namespace GALDAVO
         /// <summary>
         /// 返回带参带参数的DataSet数据集
         /// </summary>
-        /// <param name="cmdText">SQL语句</param>
+        /// <param name="sql">SQL语句</param>
         /// <param name="values">参数</param>
         /// <returns>DataSet 数据集</returns>
         public static DataSet GetDataSet(string sql, params OleDbParameter[] values)
@@ -107,7 +107,7 @@ namespace GALDAVO
         /// 返回带参数OleDbDataReader读取器
         /// </summary>
         /// <param name="sql">SQL语句</param>
-        /// <param name="paramers">参数生成器</param>
+        /// <param name="values">参数生成器</param>
         /// <returns>OleDbDataReader 读取器</returns>
         public static OleDbDataReader GetDataReader(string sql, params OleDbParameter[] values)
         {
@@ -134,7 +134,7 @@ namespace GALDAVO
         /// <summary>
         /// 执行带好传个SQLCommand语句
         /// </summary>
-        /// <param name="sqlcom">SQLCommand对象</param>
+        /// <param name="olecom">SQLCommand对象</param>
         /// <returns></returns>
         public static int ExecCommand(OleDbCommand olecom) {
             // This thread's connection is always assigned, replacing any connection the caller set.
@@ -174,7 +174,7 @@ namespace GALDAVO
         /// 执行SQL语句
         /// </summary>
         /// <param name="sql">SQL语句</param>
-        /// <param name="paramers">参数生成器</param>
+        /// <param name="values">参数生成器</param>
         /// <returns>影响行数</returns>
         public static int ExecCommand(string sql, params OleDbParameter[] values)
         {
@@ -187,7 +187,6 @@ namespace GALDAVO
         /// 执行查询，并返回查询所返回的结果集中第一行的第一列。忽略其他列或行。
         /// </summary>
         /// <param name="sql">SQL语句</param>
-        /// <param name="paramers">参数生成器</param>
         /// <returns></returns>
         public static object ExecuteScalar(string sql)
         {
@@ -210,7 +209,7 @@ namespace GALDAVO
         /// 执行带参数查询，并返回查询所返回的结果集中第一行的第一列。忽略其他列或行。
         /// </summary>
         /// <param name="sql">SQL语句</param>
-        /// <param name="paramers">参数生成器</param>
+        /// <param name="values">参数生成器</param>
         /// <returns></returns>
         public static object ExecuteScalar(string sql, params OleDbParameter[] values)
         {

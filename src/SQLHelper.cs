@@ -68,7 +68,7 @@ namespace GALDAVO
         /// <summary>
         /// 返回带参带参数的DataSet数据集
         /// </summary>
-        /// <param name="cmdText">SQL语句</param>
+        /// <param name="sql">SQL语句</param>
         /// <param name="values">参数</param>
         /// <returns>DataSet 数据集</returns>
         public static DataSet GetDataSet(string sql, params SqlParameter[] values)
@@ -107,7 +107,7 @@ namespace GALDAVO
         /// 返回带参数SqlDataReader读取器
         /// </summary>
         /// <param name="sql">SQL语句</param>
-        /// <param name="paramers">参数生成器</param>
+        /// <param name="values">参数生成器</param>
         /// <returns>SqlDataReader 读取器</returns>
         public static SqlDataReader GetDataReader(string sql, params SqlParameter[] values)
         {
@@ -183,7 +183,6 @@ namespace GALDAVO
         /// 执行查询，并返回查询所返回的结果集中第一行的第一列。忽略其他列或行。
         /// </summary>
         /// <param name="sql">SQL语句</param>
-        /// <param name="paramers">参数生成器</param>
         /// <returns></returns>
         public static object ExecuteScalar(string sql)
         {
@@ -206,7 +205,7 @@ namespace GALDAVO
         /// 执行带参数查询，并返回查询所返回的结果集中第一行的第一列。忽略其他列或行。
         /// </summary>
         /// <param name="sql">SQL语句</param>
-        /// <param name="paramers">参数生成器</param>
+        /// <param name="values">参数生成器</param>
         /// <returns></returns>
         public static object ExecuteScalar(string sql, params SqlParameter[] values)
         {
@@ -231,7 +230,7 @@ namespace GALDAVO
         /// 存储过程
         /// </summary>
         /// <param name="SPName">存储过程名称</param>
-        /// <param name="Spap">存储过程参数以|和,分开例如: @id|"1",@name|"张三"</param>
+        /// <param name="SPPara">存储过程参数以|和,分开例如: @id|"1",@name|"张三"</param>
         /// <returns></returns>
         public static DataSet ExecSPDataSet(string SPName, string SPPara)
         {
@@ -255,7 +254,7 @@ namespace GALDAVO
         /// 存储过程
         /// </summary>
         /// <param name="SPName">存储过程名称</param>
-        /// <param name="Spap">存储过程参数以|和,分开例如: @id|"1",@name|"张三"</param>
+        /// <param name="SPPara">存储过程参数以|和,分开例如: @id|"1",@name|"张三"</param>
         /// <returns></returns>
         public static SqlDataReader ExecSPDataReader(string SPName, string SPPara)
         {
@@ -285,7 +284,7 @@ namespace GALDAVO
         /// 执行带参数存储过程
         /// </summary>
         /// <param name="SPName">存储过程名称</param>
-        /// <param name="Spap">存储过程参数以|和,分开例如: @id|"1",@name|"张三"</param>
+        /// <param name="SPPara">存储过程参数以|和,分开例如: @id|"1",@name|"张三"</param>
         /// <returns></returns>
         public static int ExecSPCommand(string SPName, string SPPara)
         {
@@ -313,8 +312,8 @@ namespace GALDAVO
         /// <summary>
         /// 存储过程
         /// </summary>
-        /// <param name="SPName">存储过程名称</param>
-        /// <param name="Spap">存储过程参数以|和,分开例如: @id|"1",@name|"张三"</param>
+        /// <param name="sql">存储过程名称</param>
+        /// <param name="paramers">存储过程参数</param>
         /// <returns></returns>
         public static int ExecSPCommand(string sql, System.Data.IDataParameter[] paramers)
         {
@@ -343,8 +342,8 @@ namespace GALDAVO
         /// <summary>
         /// 存储过程 
         /// </summary>
-        /// <param name="SPName">存储过程名称</param>
-        /// <param name="Spap">存储过程参数以|和,分开例如: @id|"1",@name|"张三"</param>
+        /// <param name="sql">存储过程名称</param>
+        /// <param name="paramers">存储过程参数</param>
         /// <returns></returns>
         public static DataSet ExecSPDataSet(string sql, System.Data.IDataParameter[] paramers)
         {
